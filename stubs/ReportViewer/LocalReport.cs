@@ -100,7 +100,7 @@ namespace Microsoft.Reporting.WinForms
             }
 
             ReportData data = Process();
-            XElement page = Descendants(LoadDefinition(), "Page").FirstOrDefault();
+            XElement page = data.Page;
             XElement device = string.IsNullOrEmpty(deviceInfo) ? null : XElement.Parse(deviceInfo);
             double width = Inches(device, "PageWidth", Inches(page, "PageWidth", 8.5));
             double height = Inches(device, "PageHeight", Inches(page, "PageHeight", 11));
@@ -122,7 +122,7 @@ namespace Microsoft.Reporting.WinForms
         internal ReportData Process()
         {
             XElement definition = LoadDefinition();
-            ReportData data = new ReportData();
+            ReportData data = new ReportData { Page = Descendants(definition, "Page").FirstOrDefault() };
             foreach (XElement parameter in Descendants(definition, "ReportParameter"))
             {
                 string name = (string)parameter.Attribute("Name");
@@ -246,7 +246,8 @@ namespace Microsoft.Reporting.WinForms
     }
 
     /// <summary>
-    /// What Process read: each parameter's value, the data set's fields and its rows.
+    /// What Process read: each parameter's value, the data set's fields and its rows, and the
+    /// definition's Page element.
     /// </summary>
     internal sealed class ReportData
     {
@@ -262,5 +263,7 @@ namespace Microsoft.Reporting.WinForms
         public string[] Columns { get; set; }
 
         public List<object[]> Rows { get; private set; }
+
+        public XElement Page { get; set; }
     }
 }
