@@ -84,6 +84,7 @@ namespace EvveVex
 
             // Draw the report content
             ev.Graphics.DrawImage(pageImage, adjustedRect);
+            pageImage.Dispose();
 
             // Prepare for the next page. Make sure we haven't hit the end.
             _currentPageIndex++;
