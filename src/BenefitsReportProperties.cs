@@ -258,9 +258,7 @@ INNER JOIN Employee ON Transaction.Employee = Employee.Employee WHERE [Transacti
             {
                 command.Connection = this._connection;
                 // No filters apply; every row of EmployeeTaxReturn is returned.
-                string sql = "SELECT NameID, Name, WorksNumber, Description, BoxNumber, Amount FROM EmployeeTaxReturn ";
-              
-                command.CommandText = sql;
+                command.CommandText = "SELECT NameID, Name, WorksNumber, Description, BoxNumber, Amount FROM EmployeeTaxReturn ";
 
                 using (OleDbDataReader dr = command.ExecuteReader())
                 {
@@ -290,8 +288,7 @@ INNER JOIN Employee ON Transaction.Employee = Employee.Employee WHERE [Transacti
         /// </summary>
         public override string ToString()
         {
-            string desc = "{0} [{1}]";
-            return string.Format(desc, this.ReportTitle, this.CompanyName);
+            return string.Format("{0} [{1}]", this.ReportTitle, this.CompanyName);
         }
 
         #endregion

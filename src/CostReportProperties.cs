@@ -238,8 +238,7 @@ WHERE [CostTransactions].Type = ? AND [Employee].Department IN ({0})", departmen
         /// </summary>
         public override string ToString()
         {
-            string desc = "{0} [{1}]";
-            return string.Format(desc, this.ReportTitle, this.CompanyName);
+            return string.Format("{0} [{1}]", this.ReportTitle, this.CompanyName);
         }
 
         #endregion

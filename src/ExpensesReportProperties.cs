@@ -132,8 +132,7 @@ namespace EvveVex
 
         public override string ToString()
         {
-            string desc = "{0} [{1}]";
-            return string.Format(desc, this.ReportTitle, this.CompanyName);
+            return string.Format("{0} [{1}]", this.ReportTitle, this.CompanyName);
         }
 
         #endregion

@@ -43,8 +43,7 @@ namespace EvveVex
                 validTypes = "'F'";
             }
 
-            OleDbCommand cmd = new OleDbCommand();
-            using (cmd)
+            using (OleDbCommand cmd = new OleDbCommand())
             {
                 cmd.Connection = _connection;
                 cmd.CommandText = string.Format("SELECT Trim(Employee.Surname) & ', ' & Trim(Employee.Forenames) AS FullName, Expense.Description, [Transaction].Cash, [Transaction].Type, [Transaction].Employee, [Transaction].ID, [Transaction].Option00 FROM ([Transaction] LEFT JOIN Expense ON Transaction.Type = Expense.Type) INNER JOIN Employee ON Transaction.Employee = Employee.Employee WHERE [Transaction].Type IN ({0}) AND ([Transaction].[Date] BETWEEN ? AND ?) AND [Transaction].Cash>0 AND [Transaction].P9D=False", validTypes);                
@@ -139,8 +138,7 @@ namespace EvveVex
 
         public override string ToString()
         {
-            string format = "Class 1A NIC for {0} [{1}]";
-            return string.Format(format, DateRangeEnd.Year, CompanyName);
+            return string.Format("Class 1A NIC for {0} [{1}]", DateRangeEnd.Year, CompanyName);
         }
 
     }

@@ -124,8 +124,7 @@ namespace EvveVex
 
         public override string ToString()
         {
-            string format = "{0} [{1}]";
-            return string.Format(format, ReportTitle, CompanyName);
+            return string.Format("{0} [{1}]", ReportTitle, CompanyName);
         }
     }
 }
