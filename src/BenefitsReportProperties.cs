@@ -151,7 +151,7 @@ INNER JOIN Employee ON Transaction.Employee = Employee.Employee WHERE [Transacti
                 }
             }
 
-            this.Tracer.AddInfo(string.Format("{0} rows returned from query", rows.Count.ToString()));
+            this.Tracer.AddInfo(string.Format("{0} rows returned from query", rows.Count));
       
             return rows;
         }
@@ -277,7 +277,7 @@ INNER JOIN Employee ON Transaction.Employee = Employee.Employee WHERE [Transacti
                 }
             }
 
-            this.Tracer.AddInfo(string.Format("{0} rows returned from query", rows.Count.ToString()));
+            this.Tracer.AddInfo(string.Format("{0} rows returned from query", rows.Count));
 
             return rows;
         }

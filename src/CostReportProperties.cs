@@ -143,7 +143,7 @@ WHERE [CostTransactions].Type = ? AND [Employee].Department IN ({0})", departmen
                 }
             }
 
-            this.Tracer.AddInfo(string.Format("{0} rows returned from query", rows.Count.ToString()));
+            this.Tracer.AddInfo(string.Format("{0} rows returned from query", rows.Count));
 
             return rows;
         }
