@@ -371,10 +371,10 @@ namespace EvveVex
         /// Groups 1 and 2 share one folder. Any other value gives an empty folder and a name like
         /// "EvveVex..x.rdlc".
         /// </summary>
-        private string GetReportsFolder(int index)
+        private string GetReportsFolder(int reportGroupId)
         {
             string folder = string.Empty;
-            switch (index)
+            switch (reportGroupId)
             {
                 case 1:
                 case 2:
