@@ -6,7 +6,7 @@ using Xunit;
 namespace EvveVex.Tests
 {
     /// <summary>
-    /// J1 to J6 on the sample database, as Program joins the classes: construct from the
+    /// Each report on the sample database, as Program joins the classes: construct from the
     /// arguments, ValidateProperties, then ReportDataSource, ReportParameters and the title.
     /// </summary>
     public class ReportTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace EvveVex.Tests
 {
     /// <summary>
-    /// J8: the program is started as the host starts it; each bad argument is traced as an error
+    /// The program is started as the host starts it; each bad argument is traced as an error
     /// and the report is aborted.
     /// </summary>
     public class ValidationTests

@@ -11,7 +11,7 @@ using Xunit;
 namespace EvveVex.Tests
 {
     /// <summary>
-    /// J1 to J7: each report's definition takes what its properties send, through
+    /// Each report's definition takes what its properties send, through
     /// FReportViewer.SetReportProperties as Program calls it, and a report prints page by page.
     /// </summary>
     public class ViewerTests
